@@ -37,6 +37,7 @@ namespace PDF_Cover
             try
             {
                 MotwFix.UnblockAll(Application.StartupPath);
+                MotwFix.UnblockAll(Path.Combine(Application.StartupPath, "runtimes", "win-x64", "native"));
 
                 NativeDllBootstrap.EnsureDllSearchPath();
 
@@ -129,8 +130,8 @@ namespace PDF_Cover
             {
                 foreach (var f in Directory.EnumerateFiles(
                     root,
-                    "*",
-                    SearchOption.AllDirectories))
+                    "*.dll",
+                    SearchOption.TopDirectoryOnly))
                 {
                     try
                     {

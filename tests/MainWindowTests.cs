@@ -160,5 +160,29 @@ namespace PDF_Cover.Tests
             Assert.Contains("InvalidOperationException", File.ReadAllText(file));
             File.Delete(file);
         }
+
+        [Fact]
+        public void StartUnblocksOnlyProgramDlls()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "motw_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(dir, "sub"));
+            var files = new[] { "Newtonsoft.Json.dll", "invoice.pdf", Path.Combine("sub", "setup.exe") }
+                .Select(f => Path.Combine(dir, f)).ToArray();
+            foreach (var f in files)
+            {
+                File.WriteAllText(f, "");
+                File.WriteAllText(f + ":Zone.Identifier", "[ZoneTransfer]\nZoneId=3");
+            }
+            try
+            {
+                MotwFix.UnblockAll(dir);
+
+                Assert.Equal(new[] { false, true, true }, files.Select(f => File.Exists(f + ":Zone.Identifier")));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }
