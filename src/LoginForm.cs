@@ -152,7 +152,7 @@ namespace PDF_Cover
                         return;
                     }
 
-                    // ✅ ID 저장 (설정 체크시만)
+                    // ID 저장 (설정 체크시만)
                     SaveLoginId(id);
 
                     // 프로그램 조회
